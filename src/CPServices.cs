@@ -325,8 +325,8 @@ namespace Pritatro.CommonTool.CPService
                     // Only this instance's reference is dropped. The codeplug stays in the static
                     // pool for other instances.
                     codeplug = null;
-                    // Dispose managed resources.
-                    exts.Clear();
+                    // Dispose managed resources. The extension list is shared, so only this
+                    // instance's reference is dropped.
                     exts = null;
                 }
 
