@@ -65,11 +65,11 @@ namespace Pritatro.CommonTool.CPService
         {
             string eleConfigFile = "ConfigFile";
             string eleSupRegions = "SupportRegions";
-            // Regions are read once. If the config file is absent, the list stays empty and every
-            // code is reported unsupported.
+            // Regions are read once into a local list that is published when full. If the config
+            // file is absent, the list stays empty and every code is reported unsupported.
             if (RegionList == null)
             {
-                RegionList = new ArrayList();
+                ArrayList regions = new ArrayList();
                 if (File.Exists(ConfigFilePath))
                 {
                     XmlDocument doc = CryptAndZipUtilty.LoadXmlWhenDebugOrDecryptDecompressXml(ConfigFilePath);
@@ -84,10 +84,11 @@ namespace Pritatro.CommonTool.CPService
                             // Only the first child's Value is read, which is the text of an
                             // element such as <R>code</R>.
                             string tempRegCode = c.ChildNodes[0].Value;
-                            RegionList.Add(tempRegCode);
+                            regions.Add(tempRegCode);
                         }
                     }
                 }
+                RegionList = regions;
             }
             return RegionList.Contains(regCode);
         }

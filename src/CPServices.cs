@@ -64,7 +64,7 @@ namespace Pritatro.CommonTool.CPService
         
                     // mod.SerFile is the configuration file's directory joined with the model's CP
                     // entry.
-                    ICodeplug codeplug = DeserializeCodeplug(mod.SerFile);
+                    ICodeplug codeplug = DeserializeCodeplug(mod.SerFile, mod.Name);
                     CodeplugPool.Add(availableId, codeplug);
                 }
             }
@@ -275,7 +275,7 @@ namespace Pritatro.CommonTool.CPService
             doc.RadioInfor.Version = this.version ;
         }
 
-        private ICodeplug DeserializeCodeplug(string serFilePath)
+        private ICodeplug DeserializeCodeplug(string serFilePath, string modelName)
         {
             ICodeplug codeplug = CodeplugFactorySingleton.Factory.CreateCodeplug();
             try
@@ -283,8 +283,7 @@ namespace Pritatro.CommonTool.CPService
                 // The model table must be read first because the next line queries it from the
                 // same file.
                 codeplug.DeserializeModelTable(serFilePath);
-                RadioTyp radioType = codeplug.ModelTable.GetRadioType(this.model);
-                radioType = RadioTyp.Phone;
+                RadioTyp radioType = codeplug.ModelTable.GetRadioType(modelName);
                 codeplug.Deserialize(serFilePath, radioType);
                 codeplug.BuildCpTree();
             }

@@ -9,9 +9,13 @@ using Pritatro.CommonTool.DL.Interface;
 
 namespace Pritatro.CommonTool.CpCore
 {
+    /// <summary>
+    /// The radio type of a model, which picks the layout of its CP file.
+    /// </summary>
     public enum RadioTyp
     {
         Phone,
+        Mobile,
     }
 
     public interface IKeyIdIndexTable

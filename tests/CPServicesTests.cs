@@ -35,6 +35,7 @@ namespace Pritatro.CommonTool.CPService.Tests
             Assert.NotNull(first.Codeplug);
             Assert.Same(first.Codeplug, second.Codeplug);
             Assert.NotSame(first.Codeplug, Started("CP025", "PD500").Codeplug);
+            Assert.NotNull(CPServiceFactory.CreateCPServices("CP050", "PD700").Codeplug);
         }
 
         [Fact]
