@@ -401,17 +401,17 @@ namespace Pritatro.CommonTool.CPService
                 foreach (XmlNode item in clonesList)
                 {
                     XmlNode product = item.SelectSingleNode(EleProduct);
-                    XmlNodeList product_list = product.SelectNodes(EleValue);
+                    XmlNodeList productList = product.SelectNodes(EleValue);
                     string key = string.Empty;
                     string otherKey = string.Empty;
-                    if (product_list.Count == 1)
+                    if (productList.Count == 1)
                     {
-                        key = product_list.Item(0).InnerText + "." + product_list.Item(0).InnerText;
+                        key = productList.Item(0).InnerText + "." + productList.Item(0).InnerText;
                     }
-                    else if (product_list.Count == 2)
+                    else if (productList.Count == 2)
                     {
-                        key = product_list.Item(0).InnerText + "." + product_list.Item(1).InnerText;
-                        otherKey = product_list.Item(1).InnerText + "." + product_list.Item(0).InnerText;
+                        key = productList.Item(0).InnerText + "." + productList.Item(1).InnerText;
+                        otherKey = productList.Item(1).InnerText + "." + productList.Item(0).InnerText;
                     }
                     else
                     {
@@ -510,14 +510,14 @@ namespace Pritatro.CommonTool.CPService
 
 
         /// <summary>
-        /// read-only, the available versions.
+        /// read-only, the available model IDs.
         /// </summary>
         public string[] AvailableIdList
         {
             get
             {
                 // This returns model IDs, as a fresh array on every read.
-                return CpModelLib.AvailableVersionList;
+                return CpModelLib.AvailableIdList;
             }
         }
 
@@ -561,7 +561,7 @@ namespace Pritatro.CommonTool.CPService
             //hashtable to cache cp blocks.<block id,CpBlock>
             private static IDictionary<string, CpBlock> dicBlock = new Dictionary<string, CpBlock>();
 
-            private static List<CpModel> dicTemp = new List<CpModel>();
+            private static List<CpModel> tempFileList = new List<CpModel>();
             /// <summary>
             /// static field for saving available cp files.
             /// </summary>
@@ -569,25 +569,25 @@ namespace Pritatro.CommonTool.CPService
             {
                 get
                 {
-                    return dicTemp;
+                    return tempFileList;
                 }
             }
 
             /// <summary>
-            /// static field for saving available versions
+            /// static field for saving available model IDs
             /// </summary>
-            public static string[] AvailableVersionList
+            public static string[] AvailableIdList
             {
                 get
                 {
                     // A new array is built on each call, in dictionary enumeration order.
-                    string[] verList = new string[dicModel.Count];
+                    string[] idList = new string[dicModel.Count];
                     int i = 0;
                     foreach (CpModel item in dicModel.Values)
                     {
-                        verList[i++] = item.ID;
+                        idList[i++] = item.ID;
                     }
-                    return verList;
+                    return idList;
                 }
             }
 
