@@ -83,8 +83,7 @@ namespace Pritatro.CommonTool.CPService
                         {
                             // Only the first child's Value is read, which is the text of an
                             // element such as <R>code</R>.
-                            string tempRegCode = c.ChildNodes[0].Value;
-                            regions.Add(tempRegCode);
+                            regions.Add(c.ChildNodes[0].Value);
                         }
                     }
                 }

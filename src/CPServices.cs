@@ -107,7 +107,6 @@ namespace Pritatro.CommonTool.CPService
             }
             catch (Exception ex)
             {
-                ex.ToString();
                 // Any failure, including one from an extension, is rethrown as error 18001 with
                 // the document's archive path. The original is kept as the inner exception.
                 throw new CCustomException(CPErrorCode.ErrorCPUnpack18001.ToString(), string.Format("UnPack Document -{0}- error", doc.ArchFilePath), ex);
@@ -137,7 +136,6 @@ namespace Pritatro.CommonTool.CPService
                     doc.TransformGUI2CP();
                     foreach (ICpServiceExt ext in exts)
                         ext.OnTransformGUI2CP(doc);
-                    data = null;
                     codeplug.Pack(out data);
                 }
             }
@@ -247,8 +245,7 @@ namespace Pritatro.CommonTool.CPService
         {
             if (CodeplugPool.ContainsKey(id))
             {
-                ICodeplug cp = CodeplugPool[id];
-                codeplug = cp;
+                codeplug = CodeplugPool[id];
             }
         }
 
